@@ -23,9 +23,9 @@ namespace Pro.Serialization.XSerialization
 
         public static object DeserializeNode(XElement node, Type type, string rootNamespace)
         {
-            // Types with a common encoder are read straight from the element text; others are
-            // built property by property.
-            if (!CommonTypeEncoders.HasEncoder(type))
+            // Types with a common encoder and enums are read straight from the element text;
+            // others are built property by property.
+            if (!CommonTypeEncoders.HasEncoder(type) && !type.IsEnum)
             {
                 var instance = type.Construct();
                 var metadata = type.GetComplexType();

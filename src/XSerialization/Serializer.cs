@@ -82,14 +82,17 @@ namespace Pro.Serialization.XSerialization
                     var collectionValue = (System.Collections.IList)getter.Invoke(instance);
                     if (collectionValue != null)
                     {
-                        node.Add(SerializeArrayNode(
+                        var arrayNode = SerializeArrayNode(
                             collectionValue,
                             pMetadata.NameAlias,
                             pMetadata.IsEscaped,
                             pMetadata.IsNameDisplayed,
                             getter.Name,
                             pMetadata.StaticHeaders
-                            ));
+                            );
+                        // A mixed collection's items go straight under the owner, where the reader
+                        // looks for them.
+                        node.Add(pMetadata.IsMixed ? arrayNode.Elements() : (object)arrayNode);
                     } else if (!pMetadata.IsOptional)
                     {
                         throw new Exception("Non optional collection was not set");
