@@ -44,7 +44,7 @@ namespace Pro.Common.FileSystem
 
         private void Raise(Action action)
         {
-            _dispatcher.BeginInvoke(action);
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
 
         public void Dispose()

@@ -53,10 +53,9 @@ namespace Pro.Serialization.DataManagement
          _dataUpdated = dataUpdated;
          _dataCleared = dataCleared;
          _validateParse = validateParse;
-         // Runs before the timers are set up, and calls ParseFile before the subclass sets its
-         // fields; ParseFile in the subclass constructor returns early because _fileLoaded is
-         // already true.
-         ChangeTargetDirectoryFilename(targetDirectory, targetFilename);
+         // Runs before the timers are set up; the first load is left to the subclass, which calls
+         // ParseFile once its own fields are set.
+         OnChangeTargetDirectoryFilename(targetDirectory, targetFilename, false);
 
          _readBlackoutTimer.Interval = ReadBlackoutDelay;
          _readBlackoutTimer.Tick += ReadBlackoutTimer_Tick;
@@ -72,6 +71,11 @@ namespace Pro.Serialization.DataManagement
       }
 
       public void ChangeTargetDirectoryFilename(string targetDirectory, string targetFilename)
+      {
+         OnChangeTargetDirectoryFilename(targetDirectory, targetFilename, true);
+      }
+
+      private void OnChangeTargetDirectoryFilename(string targetDirectory, string targetFilename, bool parseFile)
       {
          // Equal paths do nothing, so the pending write and the watcher are kept.
          if (!_targetDirectory.Equals(targetDirectory) || !_targetFilename.Equals(targetFilename))
@@ -103,7 +107,7 @@ namespace Pro.Serialization.DataManagement
             _fileWatcher.Deleted += FileDeleted;
             _fileWatcher.Renamed += FileRenamed;
             _fileWatcher.Changed += FileChanged;
-            ParseFile();
+            if (parseFile) ParseFile();
             // Enabled only after the initial parse, so that read cannot also raise a change event.
             _fileWatcher.EnableRaisingEvents = true;
          }
@@ -155,8 +159,7 @@ namespace Pro.Serialization.DataManagement
             return;
          }
 
-         // Skips validateParse, unlike the other read paths.
-         if (OnTryParseFile(_targetFilename, _fullPath, out var data))
+         if (TryParseFile(_targetFilename, _fullPath, out var data))
          {
             StartExpectingChanges();
             _dataUpdated(data);

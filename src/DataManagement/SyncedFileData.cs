@@ -333,11 +333,11 @@ namespace Pro.Serialization.DataManagement
             if (string.IsNullOrEmpty(oldFilename) || newFilename == oldFilename || !_mappedData.TryGetValue(oldFilename, out var dataModel)) { return; }
 
             // The entry is removed before the add so that AddFileToMap can take the same DataModel
-            // under the new key. The rename event for the move then finds no old key and is
-            // ignored.
+            // under the new key, and put back when the new key is taken. The rename event for the
+            // move then finds no old key and is ignored.
             _mappedData.Remove(oldFilename);
 
-            if (!AddFileToMap(newFilename, dataModel)) { return; }
+            if (!AddFileToMap(newFilename, dataModel)) { _mappedData.Add(oldFilename, dataModel); return; }
 
             var oldFullPath = GenerateFullPath(oldFilename);
             var newFullPath = GenerateFullPath(newFilename);

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Google.Protobuf.WellKnownTypes;
+using Pro.Serialization.DataManagement;
+using Xunit;
+
+namespace Pro.Serialization.Tests
+{
+    public class SyncedDataTests
+    {
+        [Fact]
+        public void XSyncedData_KeepsOneObjectInStepWithItsFile()
+        {
+            using (var folder = new TempFolder())
+            using (var other = new TempFolder())
+            {
+                File.WriteAllText(folder.File("shape.xml"), "<Shape Name=\"a\" />");
+                File.WriteAllText(other.File("shape.xml"), "<Shape Name=\"o\" />");
+                var updated = new List<string>();
+                var cleared = new List<DataClearSource>();
+
+                var synced = new XSyncedData<Shape>(folder.Path, "shape.xml", s => updated.Add(s.Name), cleared.Add);
+                Assert.Equal(new[] { "a" }, updated);
+
+                synced.UpdateData(new Shape { Name = "b" });
+                Pump.For(1);
+                Assert.DoesNotContain("b", File.ReadAllText(folder.File("shape.xml")));
+                Assert.True(Pump.Until(() => File.ReadAllText(folder.File("shape.xml")).Contains("b")), "the update is written");
+                Pump.For(3.5);
+                Assert.Equal(new[] { "a" }, updated);
+
+                File.WriteAllText(folder.File("shape.xml"), "<Shape Name=\"c\" />");
+                Assert.True(Pump.Until(() => updated.Contains("c")), "the outside edit is reported");
+
+                File.Delete(folder.File("shape.xml"));
+                Assert.True(Pump.Until(() => cleared.Contains(DataClearSource.FileRemoved)), "the deletion is reported");
+
+                synced.ChangeTargetDirectoryFilename(other.Path, "shape.xml");
+                Assert.Equal(new List<DataClearSource> { DataClearSource.FileRemoved, DataClearSource.TargetChanging }, cleared);
+                Assert.Equal("o", updated.Last());
+                synced.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ProtoSyncedData_ReportsAMissingFileAndWritesAPendingUpdateOnDispose()
+        {
+            using (var folder = new TempFolder())
+            {
+                var cleared = new List<DataClearSource>();
+                var synced = new ProtoSyncedData<StringValue>(folder.Path, "value.bin", v => { }, cleared.Add);
+                Assert.Equal(new List<DataClearSource> { DataClearSource.FileRemoved }, cleared);
+
+                synced.UpdateData(new StringValue { Value = "x" });
+                synced.Dispose();
+
+                var updated = new List<string>();
+                new ProtoSyncedData<StringValue>(folder.Path, "value.bin", v => updated.Add(v.Value), cleared.Add).Dispose();
+                Assert.Equal(new[] { "x" }, updated);
+            }
+        }
+
+        [Fact]
+        public void FirstLoad_UsesTheSubclassValidatorAndKnownTypes()
+        {
+            using (var folder = new TempFolder())
+            {
+                File.WriteAllText(folder.File("list.xml"), "<array><Circle Name=\"c\" Radius=\"2\"/><Shape Name=\"s\"/></array>");
+                var lists = new List<List<Shape>>();
+                new XSyncedData<List<Shape>, Shape>(folder.Path, "list.xml", lists.Add, c => { }, null, null, new[] { typeof(Circle) }).Dispose();
+
+                Assert.Equal(new[] { "c", "s" }, lists.Single().Select(s => s.Name));
+                Assert.IsType<Circle>(lists.Single()[0]);
+
+                File.WriteAllText(folder.File("shape.xml"), "<Shape Name=\"a\" />");
+                var shapes = new List<Shape>();
+                new XSyncedData<Shape>(folder.Path, "shape.xml", shapes.Add, c => { }, null, d => false).Dispose();
+                Assert.Empty(shapes);
+            }
+        }
+
+        [Fact]
+        public void FileCreatedAgain_IsCheckedByValidateParse()
+        {
+            using (var folder = new TempFolder())
+            {
+                File.WriteAllText(folder.File("shape.xml"), "<Shape Name=\"a\" />");
+                var updated = new List<string>();
+                var cleared = new List<DataClearSource>();
+                var synced = new XSyncedData<Shape>(folder.Path, "shape.xml", s => updated.Add(s.Name), cleared.Add, (sender, name, s) => s.Name != "bad");
+
+                File.Delete(folder.File("shape.xml"));
+                Assert.True(Pump.Until(() => cleared.Any()), "the deletion is reported");
+                File.WriteAllText(folder.File("shape.xml"), "<Shape Name=\"bad\" />");
+                Pump.For(1);
+
+                Assert.Equal(new[] { "a" }, updated);
+                synced.Dispose();
+            }
+        }
+    }
+}
