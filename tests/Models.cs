@@ -41,6 +41,7 @@ namespace Pro.Serialization.Tests
         [Trait] public DateTime Created { get; set; }
         [Trait, Optional] public StringValue Note { get; set; }
         [Child] public Mode ChildMode { get; set; }
+        [Child] public string Summary { get; set; }
         [Child] public Frame Frame { get; set; }
         [Child, Optional] public Label Caption { get; set; }
         [Collection] public List<Mode> Modes { get; set; }

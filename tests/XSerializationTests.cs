@@ -20,6 +20,7 @@ namespace Pro.Serialization.Tests
                 Created = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc),
                 Note = new StringValue { Value = "note" },
                 ChildMode = Mode.B,
+                Summary = "short",
                 Frame = new Frame { Main = new Circle { Name = "main", Radius = 0.1 }, Spare = new Square { Name = "spare", Side = 2 } },
                 Caption = new Label { Id = 7, Content = "caption" },
                 Modes = new List<Mode> { Mode.C, Mode.B },
@@ -64,6 +65,7 @@ namespace Pro.Serialization.Tests
             Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc), board.Created);
             Assert.Equal("note", board.Note.Value);
             Assert.Equal(Mode.B, board.ChildMode);
+            Assert.Equal("short", board.Summary);
             Assert.Equal(0.1, Assert.IsType<Circle>(board.Frame.Main).Radius);
             Assert.Equal(2, Assert.IsType<Square>(board.Frame.Spare).Side);
             Assert.Equal("caption", board.Caption.Content);

@@ -195,6 +195,9 @@ namespace Pro.Serialization.XSerialization
 
             var elementName = element.Name.LocalName;
 
+            // Simple values are written as NSString elements rather than under their type's name.
+            if (elementName == Constants.SimpleTypeChildElement && CommonTypeEncoders.HasEncoder(itemType)) return itemType;
+
             if (!itemType.Name.Equals(elementName, StringComparison.OrdinalIgnoreCase))
             {
                 return subTypes?.FirstOrDefault(t => t.Name.Equals(elementName, StringComparison.OrdinalIgnoreCase));
