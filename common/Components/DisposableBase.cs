@@ -16,7 +16,6 @@ namespace Pro.Common.Components
             if (_isDisposed) return;
             _isDisposed = true;
             OnDispose(true);
-            GC.SuppressFinalize(this);
         }
     }
 }

@@ -1,23 +1,14 @@
-using Pro.Common.Cache;
 using System;
 
 namespace Pro.Common.Reflection
 {
     public static class PropertySetterCache
     {
-        private static readonly SetterCache _cache = new SetterCache();
+        private static readonly PropertyAccessorCache<PropertySetter> _cache = new PropertyAccessorCache<PropertySetter>(p => new PropertySetter(p));
 
         public static PropertySetter GetSetter(Type type, string name)
         {
-            return _cache.Get(Tuple.Create(type, name));
-        }
-
-        private class SetterCache : Cache<Tuple<Type, string>, PropertySetter>
-        {
-            protected override PropertySetter GenerateValue(Tuple<Type, string> key)
-            {
-                return new PropertySetter(key.Item1.FindProperty(key.Item2));
-            }
+            return _cache.Get(type, name);
         }
     }
 }

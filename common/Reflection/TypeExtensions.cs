@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Reflection;
 
 namespace Pro.Common.Reflection
 {
@@ -12,15 +10,6 @@ namespace Pro.Common.Reflection
         public static object Construct(this Type type)
         {
             return Activator.CreateInstance(type);
-        }
-
-        /// <summary>
-        /// The public instance property of that name; a property hidden by a derived one gives way
-        /// to it.
-        /// </summary>
-        internal static PropertyInfo FindProperty(this Type type, string name)
-        {
-            return type.GetProperties(BindingFlags.Instance | BindingFlags.Public).First(p => p.Name == name);
         }
     }
 }
