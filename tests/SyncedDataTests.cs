@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Google.Protobuf.WellKnownTypes;
+using Pro.Common.FileSystem;
 using Pro.Serialization.DataManagement;
+using Pro.Serialization.Utility;
 using Xunit;
 
 namespace Pro.Serialization.Tests
@@ -40,6 +42,9 @@ namespace Pro.Serialization.Tests
                 Assert.Equal(new List<DataClearSource> { DataClearSource.FileRemoved, DataClearSource.TargetChanging }, cleared);
                 Assert.Equal("o", updated.Last());
                 synced.Dispose();
+                File.WriteAllText(other.File("shape.xml"), "<Shape Name=\"p\" />");
+                Pump.For(1);
+                Assert.Equal("o", updated.Last());
             }
         }
 
@@ -58,6 +63,23 @@ namespace Pro.Serialization.Tests
                 var updated = new List<string>();
                 new ProtoSyncedData<StringValue>(folder.Path, "value.bin", v => updated.Add(v.Value), cleared.Add).Dispose();
                 Assert.Equal(new[] { "x" }, updated);
+            }
+        }
+
+        [Fact]
+        public void AFailedWrite_IsThrownAndNotTakenAsSaved()
+        {
+            using (var folder = new TempFolder())
+            {
+                File.WriteAllText(folder.File("shape.xml"), "<Shape Name=\"a\" />");
+                var shape = new XSyncedData<Shape>(folder.Path, "shape.xml", s => { }, c => { }, null, d => d.Root.Attribute("Name").Value != "bad");
+                shape.UpdateData(new Shape { Name = "bad" });
+                Assert.Throws<FileIOException>(() => shape.Dispose());
+
+                Directory.CreateDirectory(folder.File("value.bin"));
+                var value = new ProtoSyncedData<StringValue>(folder.Path, "value.bin", v => { }, c => { });
+                value.UpdateData(new StringValue { Value = "x" });
+                Assert.Throws<FileIOException>(() => value.Dispose());
             }
         }
 
@@ -96,6 +118,27 @@ namespace Pro.Serialization.Tests
                 Pump.For(1);
 
                 Assert.Equal(new[] { "a" }, updated);
+                synced.Dispose();
+            }
+        }
+
+        [Fact]
+        public void FileCreatedAgain_IsReadOnceItsContentIsWritten()
+        {
+            using (var folder = new TempFolder())
+            {
+                ProtoHelper.WriteFile(folder.File("value.bin"), new StringValue { Value = "x" });
+                var updated = new List<string>();
+                var cleared = new List<DataClearSource>();
+                var synced = new ProtoSyncedData<StringValue>(folder.Path, "value.bin", v => updated.Add(v.Value), cleared.Add);
+
+                File.Delete(folder.File("value.bin"));
+                Assert.True(Pump.Until(() => cleared.Any()), "the deletion is reported");
+                File.Create(folder.File("value.bin")).Dispose();
+                Pump.For(1);
+                ProtoHelper.WriteFile(folder.File("value.bin"), new StringValue { Value = "y" });
+
+                Assert.True(Pump.Until(() => updated.Last() == "y"), "the written content is read");
                 synced.Dispose();
             }
         }

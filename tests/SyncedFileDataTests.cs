@@ -74,6 +74,7 @@ namespace Pro.Serialization.Tests
             using (var folder = new TempFolder())
             {
                 File.WriteAllText(folder.File("a.xml"), "<Shape Name=\"a\" />");
+                File.WriteAllText(folder.File("a.tmp"), "");
                 var calls = new List<string>();
                 var synced = Watch(folder.Path, calls);
 
@@ -83,7 +84,14 @@ namespace Pro.Serialization.Tests
                 Assert.True(Pump.Until(() => calls.Contains("updated a a2")), "the edit is reported");
                 File.Delete(folder.File("d.xml"));
                 Assert.True(Pump.Until(() => calls.Contains("deleted d d")), "the deletion is reported");
+                File.Delete(folder.File("a.tmp"));
+                Pump.For(1);
+                Assert.DoesNotContain("deleted a a", calls);
+
                 synced.Dispose();
+                File.WriteAllText(folder.File("a.xml"), "<Shape Name=\"a3\" />");
+                Pump.For(1);
+                Assert.DoesNotContain("updated a a3", calls);
             }
         }
 
@@ -101,18 +109,21 @@ namespace Pro.Serialization.Tests
                 Assert.Equal(new[] { "x" }, loaded);
 
                 var y = new StringValue { Value = "y" };
+                var z = new StringValue { Value = "z" };
                 synced.AddSyncedFile(Path.Combine("q", "y"), y, y);
+                synced.AddSyncedFile(Path.Combine("q", "z"), z, z);
                 synced.CommitAllInWriteQueue();
                 Assert.True(File.Exists(folder.File(Path.Combine("q", "y.bin"))));
 
                 synced.DeleteSyncedFile(y);
-                Assert.False(Directory.Exists(folder.File("q")));
+                Assert.False(File.Exists(folder.File(Path.Combine("q", "y.bin"))));
+                Assert.True(File.Exists(folder.File(Path.Combine("q", "z.bin"))));
                 synced.Dispose();
             }
         }
 
         [Fact]
-        public void RenameSyncedFile_OntoATakenName_LeavesTheModelWhereItWas()
+        public void RenameSyncedFile_OntoATakenName_LeavesTheModelWhereItWas_AndCarriesAPendingWrite()
         {
             using (var folder = new TempFolder())
             {
@@ -131,6 +142,13 @@ namespace Pro.Serialization.Tests
                 Assert.Contains("a2", File.ReadAllText(folder.File("a.xml")));
                 synced.DeleteSyncedFile(a);
                 Assert.False(File.Exists(folder.File("a.xml")));
+
+                var c = new Shape { Name = "c" };
+                synced.AddSyncedFile("c", c, c);
+                synced.RenameSyncedFile(c, "d");
+                synced.CommitAllInWriteQueue();
+                Assert.Contains("\"c\"", File.ReadAllText(folder.File("d.xml")));
+                Assert.False(File.Exists(folder.File("c.xml")));
                 synced.Dispose();
             }
         }

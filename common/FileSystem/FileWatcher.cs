@@ -50,6 +50,9 @@ namespace Pro.Common.FileSystem
         public void Dispose()
         {
             _watcher.Dispose();
+            // Events already posted to the dispatcher then find no handler.
+            Created = Deleted = Changed = null;
+            Renamed = null;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Google.Protobuf;
+using Pro.Common.FileSystem;
 using Pro.Serialization.Utility;
 
 namespace Pro.Serialization.DataManagement
@@ -28,7 +29,11 @@ namespace Pro.Serialization.DataManagement
 
       protected override void OnWriteFile(string filename, string fullPath, T data)
       {
-         ProtoHelper.WriteFile(fullPath, data);
+         var savingResult = ProtoHelper.WriteFile(fullPath, data);
+         if (!savingResult)
+         {
+            throw FileIOException.Create(savingResult);
+         }
       }
    }
 }

@@ -66,6 +66,7 @@ namespace Pro.Serialization.DataManagement
 
       protected override void OnDispose(bool disposeObjects)
       {
+         _fileWatcher.Dispose();
          // Flushes any pending update so a change made within WriteDelay of disposal is not lost.
          WriteFile();
       }
@@ -168,6 +169,7 @@ namespace Pro.Serialization.DataManagement
 
       private void FileDeleted(object sender, FileSystemEventArgs e)
       {
+         _fileExists = false;
          StopExpectingChanges();
          _dataCleared(DataClearSource.FileRemoved);
       }

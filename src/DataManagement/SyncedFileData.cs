@@ -181,6 +181,9 @@ namespace Pro.Serialization.DataManagement
 
         protected override void OnDispose(bool disposeObjects)
         {
+            _writeTimer.Stop();
+            _fileWatcher.Dispose();
+
             WriteFiles(true);
         }
 
@@ -212,6 +215,8 @@ namespace Pro.Serialization.DataManagement
                 _mappedData.ForEach(d=>_fileDeleted(this as S, d.Key, d.Value.Model));
 
                 _mappedData.Clear();
+                // Writes that failed belong to the old directory and have no model left.
+                _writeQueue.Clear();
 
                 _fileWatcher.Created -= FileCreated;
                 _fileWatcher.Deleted -= FileDeleted;
@@ -225,7 +230,7 @@ namespace Pro.Serialization.DataManagement
 
             _filesLoaded = false;
 
-            _fileWatcher = new FileWatcher(targetDirectory, "*", null);
+            _fileWatcher = new FileWatcher(targetDirectory, $"*{_targetExtension}", null);
             _fileWatcher.Created += FileCreated;
             _fileWatcher.Deleted += FileDeleted;
             _fileWatcher.Renamed += FileRenamed;
@@ -296,7 +301,8 @@ namespace Pro.Serialization.DataManagement
                 // With prefixes, the target subfolder may not exist yet.
                 Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
 
-                OnWriteFile(filename, fullPath, writeEntry.Value.Data);
+                // A failed write stays queued and is tried again on the next tick.
+                if (!OnWriteFile(filename, fullPath, writeEntry.Value.Data)) { continue; }
 
                 _writeQueue.Remove(filename);
             }
@@ -339,10 +345,14 @@ namespace Pro.Serialization.DataManagement
 
             if (!AddFileToMap(newFilename, dataModel)) { _mappedData.Add(oldFilename, dataModel); return; }
 
+            // A write still queued goes out under the new name; a model added since the last write
+            // has no file to move yet.
+            if (_writeQueue.TryGetValue(oldFilename, out var writeData)) { _writeQueue.Remove(oldFilename); _writeQueue.Add(newFilename, writeData); }
+
             var oldFullPath = GenerateFullPath(oldFilename);
             var newFullPath = GenerateFullPath(newFilename);
 
-            File.Move(oldFullPath, newFullPath);
+            if (File.Exists(oldFullPath)) { File.Move(oldFullPath, newFullPath); }
         }
 
         public void DeleteSyncedFile(T model)
@@ -360,8 +370,6 @@ namespace Pro.Serialization.DataManagement
             _knownDeletions.Add(filename);
 
             var fullPath = GenerateFullPath(filename);
-
-            if (UseFilePrefix) { fullPath = GetFilePrefix(fullPath); }
 
             FileHelper.MoveToRecycleBin(fullPath);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Linq;
+using Pro.Common.FileSystem;
 using Pro.Serialization.Utility;
 
 namespace Pro.Serialization.DataManagement
@@ -32,9 +33,12 @@ namespace Pro.Serialization.DataManagement
 
       protected override void OnWriteFile(string filename, string fullPath, T data)
       {
-         // A validator rejection or failed file access returns a result that is dropped here, so
-         // the write is skipped without any error.
-         XHelper.WriteFile(fullPath, data, _validator);
+         // A validator rejection or failed file access is thrown, so the update stays pending.
+         var savingResult = XHelper.WriteFile(fullPath, data, _validator);
+         if (!savingResult)
+         {
+            throw FileIOException.Create(savingResult);
+         }
       }
    }
 

@@ -165,9 +165,8 @@ namespace Pro.Serialization.Utility
 
       private static string GetRootNamespace(XDocument document)
       {
-         // Takes the value of the first namespace declaration on the root, or an empty string when
-         // there is none.
-         return document.Root.Attributes().FirstOrDefault(a => a.IsNamespaceDeclaration)?.Value ?? string.Empty;
+         // Takes the namespace of the root element itself, or an empty string when it has none.
+         return document.Root.Name.NamespaceName;
       }
    }
 }

@@ -138,8 +138,8 @@ namespace Pro.Serialization.XSerialization
         {
             if (targetType.IsEnum)
             {
-                // Enums are stored as their unsigned number, e.g. a value of 3 becomes "3".
-                return Convert.ToUInt64(value).ToString();
+                // Enums are stored as their number, e.g. a value of 3 becomes "3" and of -1 "-1".
+                return Enum.Format(targetType, value, "D");
             } else if (targetType.IsProtoMessage())
            {
                 return Serialization.Utility.ProtoHelper.EncodeBase64((Google.Protobuf.IMessage)value);
