@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Xml.Linq;
 using Pro.Common.FileSystem;
 using Pro.Common.Logging;
