@@ -74,7 +74,7 @@ namespace Pro.Serialization.XSerialization
                     {
                         // Unaliased lists live in elements named "array", found by the
                         // rvXMLIvarName attribute among them.
-                        string collectionName = !string.IsNullOrWhiteSpace(collection.NameAlias) ? collection.NameAlias : "array";
+                        string collectionName = !string.IsNullOrWhiteSpace(collection.NameAlias) ? collection.NameAlias : Constants.CollectionElement;
 
                         if (!string.IsNullOrEmpty(rootNamespace))
                         {
@@ -125,7 +125,7 @@ namespace Pro.Serialization.XSerialization
         {
             if (string.IsNullOrWhiteSpace(alias))
             {
-                return elements.FirstOrDefault(e => e.Attribute("rvXMLIvarName")?.Value == name);
+                return elements.FirstOrDefault(e => e.Attribute(Constants.ElementNameAttribute)?.Value == name);
             } else
             {
                 return elements.FirstOrDefault(e => alias == e.Name.LocalName);
@@ -173,7 +173,7 @@ namespace Pro.Serialization.XSerialization
                     {
                         collection.Add(DeserializeNode(child, childType, rootNamespace));
                     }
-                } else if (child.Name.LocalName == "NSString")
+                } else if (child.Name.LocalName == Constants.SimpleTypeChildElement)
                 {
                     collection.Add(DeserializeNode(child, itemType, rootNamespace));
                 }

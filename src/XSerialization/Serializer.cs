@@ -113,14 +113,14 @@ namespace Pro.Serialization.XSerialization
                 var encoded = EncodeValue(type, instance);
                 // Simple values without an alias go into an element named NSString, which the list
                 // reader expects.
-                node = new XElement(!string.IsNullOrWhiteSpace(nameAlias) ? nameAlias : "NSString", isEscaped ? new XCData(encoded) : encoded as object);
+                node = new XElement(!string.IsNullOrWhiteSpace(nameAlias) ? nameAlias : Constants.SimpleTypeChildElement, isEscaped ? new XCData(encoded) : encoded as object);
             }
 
             // The property name is written when there is no alias or the alias asks for it, so the
             // reader can find it.
             if (!string.IsNullOrWhiteSpace(name) && (string.IsNullOrWhiteSpace(nameAlias) | displayName))
             {
-                node.Add(new XAttribute("rvXMLIvarName", name));
+                node.Add(new XAttribute(Constants.ElementNameAttribute, name));
             }
 
             if (staticHeaders != null)
@@ -161,10 +161,10 @@ namespace Pro.Serialization.XSerialization
             string name = null,
             IEnumerable<KeyValuePair<string, string>> staticHeaders = null)
         {
-            var node = new XElement(!string.IsNullOrWhiteSpace(nameAlias) ? nameAlias : "array");
+            var node = new XElement(!string.IsNullOrWhiteSpace(nameAlias) ? nameAlias : Constants.CollectionElement);
             if (!string.IsNullOrWhiteSpace(name) && (string.IsNullOrWhiteSpace(nameAlias) | displayName))
             {
-                node.Add(new XAttribute("rvXMLIvarName", name));
+                node.Add(new XAttribute(Constants.ElementNameAttribute, name));
             }
 
             if (staticHeaders != null)
