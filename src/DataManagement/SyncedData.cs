@@ -225,7 +225,7 @@ namespace Pro.Serialization.DataManagement
          if (TryParseFile(_targetFilename, _fullPath, out var data))
          {
             // Covers readers that return true with default data, such as the proto file reader.
-            if ((data as object) == null)
+            if (data == null)
             {
                Log.Error($"The file {_targetFilename} at {_fullPath} could not be parsed.");
             }

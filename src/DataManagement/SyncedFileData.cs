@@ -171,7 +171,7 @@ namespace Pro.Serialization.DataManagement
 
             _prefixFile = prefixFile;
 
-            _writeTimer.Interval = (TimeSpan)WriteTimerInterval;
+            _writeTimer.Interval = WriteTimerInterval;
             _writeTimer.Tick += OnWriteFiles;
 
             // The first load is left to the subclass, which calls ParseAllFiles itself; a later
@@ -433,7 +433,7 @@ namespace Pro.Serialization.DataManagement
             _mappedData.Remove(filename);
             _writeQueue.Remove(filename);
 
-            _fileDeleted((S)(this as S), filename, dataModel.Model);
+            _fileDeleted(this as S, filename, dataModel.Model);
         }
 
         private void FileRenamed(object sender, RenamedEventArgs e)
@@ -450,7 +450,7 @@ namespace Pro.Serialization.DataManagement
 
             if (!AddFileToMap(filename, dataModel)) { return; }
 
-            _fileRenamed((S)(this as S), oldFilename, filename, dataModel.Model);
+            _fileRenamed(this as S, oldFilename, filename, dataModel.Model);
         }
 
         private void FileChanged(object sender, FileSystemEventArgs e)
@@ -467,7 +467,7 @@ namespace Pro.Serialization.DataManagement
             {
                 dataModel.Data = data;
 
-                _fileUpdated((S)(this as S), filename, data, dataModel.Model);
+                _fileUpdated(this as S, filename, data, dataModel.Model);
             }
         }
 
@@ -556,7 +556,7 @@ namespace Pro.Serialization.DataManagement
 
                     // Any file that fails to load aborts the whole load, and the path of that file
                     // is reported.
-                    if (!(bool)result) { throw FileIOException.Create(result); }
+                    if (!result) { throw FileIOException.Create(result); }
                 }
             }
             catch (Exception e)

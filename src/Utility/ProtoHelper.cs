@@ -119,14 +119,13 @@ namespace Pro.Serialization.Utility
                 return result;
             }
 
-            IMessage message = data;
             try
             {
                 // FileMode.Create truncates an existing file, so a failed write can leave it
                 // partial or empty.
                 using (var outStream = new FileStream(fullPath, FileMode.Create))
                 {
-                    message.WriteTo(outStream);
+                    data.WriteTo(outStream);
                     Log.Info($"Saved [{fullPath}]");
                 }
 

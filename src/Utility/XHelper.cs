@@ -101,8 +101,7 @@ namespace Pro.Serialization.Utility
          }
 
          // DisableFormatting saves without indentation or extra whitespace.
-         const SaveOptions options = SaveOptions.DisableFormatting;
-         document.Save(file, options);
+         document.Save(file, SaveOptions.DisableFormatting);
          Log.Info($"Saved [{file}]");
 
          return FileIOResult.Success();
@@ -157,8 +156,7 @@ namespace Pro.Serialization.Utility
             throw new Exception("Serialized data is not valid");
          }
 
-         const SaveOptions options = SaveOptions.DisableFormatting;
-         document.Save(file, options);
+         document.Save(file, SaveOptions.DisableFormatting);
          Log.Info($"Saved [{file}]");
       }
 

@@ -65,7 +65,7 @@ namespace Pro.Serialization.XSerialization
                     var child = new ChildPropertyMetadata(metadata, propertyInfo.PropertyType, knownType);
                     children.Add(child);
                     continue;
-                } else if ((attributes.AnyOf<CollectionAttribute>() | isMixedCollection) && typeof(System.Collections.IList).IsAssignableFrom(propertyInfo.PropertyType))
+                } else if ((attributes.AnyOf<CollectionAttribute>() || isMixedCollection) && typeof(System.Collections.IList).IsAssignableFrom(propertyInfo.PropertyType))
                 {
                     // Takes the first generic argument, so a non-generic IList property throws
                     // here.
@@ -74,8 +74,7 @@ namespace Pro.Serialization.XSerialization
                     continue;
                 } else if (text == null && attributes.AnyOf<TextAttribute>()) text = metadata;
             }
-            var complexType = new ComplexType(traits, children, collections, text);
-            return complexType;
+            return new ComplexType(traits, children, collections, text);
         }
     }
 }

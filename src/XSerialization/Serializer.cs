@@ -118,7 +118,7 @@ namespace Pro.Serialization.XSerialization
 
             // The property name is written when there is no alias or the alias asks for it, so the
             // reader can find it.
-            if (!string.IsNullOrWhiteSpace(name) && (string.IsNullOrWhiteSpace(nameAlias) | displayName))
+            if (!string.IsNullOrWhiteSpace(name) && (string.IsNullOrWhiteSpace(nameAlias) || displayName))
             {
                 node.Add(new XAttribute(Constants.ElementNameAttribute, name));
             }
@@ -142,7 +142,7 @@ namespace Pro.Serialization.XSerialization
                 return Enum.Format(targetType, value, "D");
             } else if (targetType.IsProtoMessage())
            {
-                return Serialization.Utility.ProtoHelper.EncodeBase64((Google.Protobuf.IMessage)value);
+                return ProtoHelper.EncodeBase64((Google.Protobuf.IMessage)value);
             }
 
             // A null encoder result becomes empty, so an attribute is never given null.
@@ -162,7 +162,7 @@ namespace Pro.Serialization.XSerialization
             IEnumerable<KeyValuePair<string, string>> staticHeaders = null)
         {
             var node = new XElement(!string.IsNullOrWhiteSpace(nameAlias) ? nameAlias : Constants.CollectionElement);
-            if (!string.IsNullOrWhiteSpace(name) && (string.IsNullOrWhiteSpace(nameAlias) | displayName))
+            if (!string.IsNullOrWhiteSpace(name) && (string.IsNullOrWhiteSpace(nameAlias) || displayName))
             {
                 node.Add(new XAttribute(Constants.ElementNameAttribute, name));
             }
