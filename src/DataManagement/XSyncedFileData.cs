@@ -32,13 +32,13 @@ namespace Pro.Serialization.DataManagement
       {
          // Any read failure, including access timeout or validator rejection, is thrown, so a
          // false result never reaches the base.
-         var savingResult = XHelper.TryReadFile(fullPath, out data, _validator);
-         if (!savingResult)
+         var readResult = XHelper.TryReadFile(fullPath, out data, _validator);
+         if (!readResult)
          {
-            throw FileIOException.Create(savingResult);
+            throw FileIOException.Create(readResult);
          }
 
-         return savingResult;
+         return readResult;
       }
 
       protected override bool OnWriteFile(string filename, string fullPath, K data)

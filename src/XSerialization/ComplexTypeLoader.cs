@@ -43,7 +43,7 @@ namespace Pro.Serialization.XSerialization
                 var isOptional = attributes.AnyOf<OptionalAttribute>();
                 var isEscaped = attributes.AnyOf<EscapedAttribute>();
                 var isMixedCollection = attributes.AnyOf<MixedCollectionAttribute>();
-                Type[] knownType = attributes.FirstOrDefaultOf<KnownTypesAttribute>()?.KnownTypes;
+                Type[] knownTypes = attributes.FirstOrDefaultOf<KnownTypesAttribute>()?.KnownTypes;
                 var staticHeaders = attributes
                     .OfType<StaticHeaderAttribute>()
                     .Select(s => new KeyValuePair<string, string>(s.Header, s.Content))
@@ -62,14 +62,14 @@ namespace Pro.Serialization.XSerialization
                     continue;
                 } else if (attributes.AnyOf<ChildAttribute>())
                 {
-                    var child = new ChildPropertyMetadata(metadata, propertyInfo.PropertyType, knownType);
+                    var child = new ChildPropertyMetadata(metadata, propertyInfo.PropertyType, knownTypes);
                     children.Add(child);
                     continue;
                 } else if ((attributes.AnyOf<CollectionAttribute>() || isMixedCollection) && typeof(System.Collections.IList).IsAssignableFrom(propertyInfo.PropertyType))
                 {
                     // Takes the first generic argument, so a non-generic IList property throws
                     // here.
-                    var collection = new CollectionPropertyMetadata(metadata, isMixedCollection, propertyInfo.PropertyType.GenericTypeArguments[0], knownType);
+                    var collection = new CollectionPropertyMetadata(metadata, isMixedCollection, propertyInfo.PropertyType.GenericTypeArguments[0], knownTypes);
                     collections.Add(collection);
                     continue;
                 } else if (text == null && attributes.AnyOf<TextAttribute>()) text = metadata;
